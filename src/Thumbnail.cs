@@ -3,7 +3,7 @@ using System;
 namespace GPic
 {
     
-    class Thumbnail
+    public class Thumbnail
     {
         /// <summary>
         /// Resizes the picture from stream and saves it as JPEG. With isScaled false, it stretches
