@@ -39,9 +39,10 @@ namespace GPic
                     }
                 }
 
-                if (w >= h)
+                // w / width >= h / height, cross-multiplied: the width bound is the tighter one.
+                if (w * height >= h * width)
                 {
-                    // Only the side opposite the longer one is recomputed, to keep the
+                    // Only the side opposite the one at the tighter bound is recomputed, to keep the
                     // proportions. Multiplying before dividing keeps precision, for example
                     // 800x600 with width 200 gives 600*200/800 = 150. Integer division truncates,
                     // so a very thin picture can yield 0.
@@ -54,8 +55,17 @@ namespace GPic
             }
 
             // This line and the drawing below sit outside the try, so an exception here, such as a
-            // zero size, propagates instead of returning false.
-            System.Drawing.Image pBitmap = new System.Drawing.Bitmap(width, height);
+            // zero size, propagates instead of returning false, after the source image is released.
+            System.Drawing.Image pBitmap;
+            try
+            {
+                pBitmap = new System.Drawing.Bitmap(width, height);
+            }
+            catch
+            {
+                originalImage.Dispose();
+                throw;
+            }
             System.Drawing.Graphics gFor = System.Drawing.Graphics.FromImage(pBitmap);
 
             gFor.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
@@ -128,7 +138,7 @@ namespace GPic
                     }
                 }
 
-                if (w >= h)
+                if (w * height >= h * width)
                 {                   
                     height = (h * width / w);
                 }
@@ -138,7 +148,16 @@ namespace GPic
                 }
             }
 
-            System.Drawing.Image pBitmap = new System.Drawing.Bitmap(width, height);
+            System.Drawing.Image pBitmap;
+            try
+            {
+                pBitmap = new System.Drawing.Bitmap(width, height);
+            }
+            catch
+            {
+                originalImage.Dispose();
+                throw;
+            }
             System.Drawing.Graphics gFor = System.Drawing.Graphics.FromImage(pBitmap);
 
             gFor.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;

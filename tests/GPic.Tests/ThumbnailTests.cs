@@ -46,16 +46,19 @@ namespace GPic.Tests
         }
 
         [Fact]
-        public void ScaledKeepsProportionWithLongerSideAtItsBound()
+        public void ScaledKeepsProportionWithinBothBounds()
         {
             string wide = Path.Combine(dir, "wide.jpg");
             string tall = Path.Combine(dir, "tall.jpg");
+            string shortBox = Path.Combine(dir, "short.jpg");
 
             Assert.True(Thumbnail.MakeThumbnail(Picture("wide.png", 800, 600, ImageFormat.Png), wide, 80, 200, 200, true));
             Assert.True(Thumbnail.MakeThumbnail(Picture("tall.png", 600, 800, ImageFormat.Png), tall, 80, 200, 200, true));
+            Assert.True(Thumbnail.MakeThumbnail(Path.Combine(dir, "wide.png"), shortBox, 80, 400, 100, true));
 
             AssertSaved(wide, ImageFormat.Jpeg, 200, 150);
             AssertSaved(tall, ImageFormat.Jpeg, 150, 200);
+            AssertSaved(shortBox, ImageFormat.Jpeg, 133, 100);
         }
 
         [Fact]
@@ -82,13 +85,17 @@ namespace GPic.Tests
         public void StreamOverloadMakesTheThumbnail()
         {
             string thumb = Path.Combine(dir, "thumb.jpg");
+            string shortBox = Path.Combine(dir, "short.jpg");
 
             using (Stream stream = File.OpenRead(Picture("source.png", 800, 600, ImageFormat.Png)))
             {
                 Assert.True(Thumbnail.MakeThumbnail(stream, thumb, 80, 200, 200, true));
+                stream.Position = 0;
+                Assert.True(Thumbnail.MakeThumbnail(stream, shortBox, 80, 400, 100, true));
             }
 
             AssertSaved(thumb, ImageFormat.Jpeg, 200, 150);
+            AssertSaved(shortBox, ImageFormat.Jpeg, 133, 100);
         }
 
         [Fact]
