@@ -66,14 +66,14 @@ namespace GPic
                 originalImage.Dispose();
                 throw;
             }
-            System.Drawing.Graphics gFor = System.Drawing.Graphics.FromImage(pBitmap);
+            System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(pBitmap);
 
-            gFor.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
-            gFor.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
+            graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
+            graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
             // JPEG has no alpha channel, so uncovered areas will not stay transparent in the saved
             // file.
-            gFor.Clear(System.Drawing.Color.Transparent);
-            gFor.DrawImage(originalImage, new System.Drawing.Rectangle(0, 0, width, height),
+            graphics.Clear(System.Drawing.Color.Transparent);
+            graphics.DrawImage(originalImage, new System.Drawing.Rectangle(0, 0, width, height),
             new System.Drawing.Rectangle(0, 0, originalImage.Width, originalImage.Height), System.Drawing.GraphicsUnit.Pixel);
             try
             {
@@ -105,7 +105,7 @@ namespace GPic
                 // graphics.
                 originalImage.Dispose();
                 pBitmap.Dispose();
-                gFor.Dispose();
+                graphics.Dispose();
             }
         }
         /// <summary>
@@ -158,12 +158,12 @@ namespace GPic
                 originalImage.Dispose();
                 throw;
             }
-            System.Drawing.Graphics gFor = System.Drawing.Graphics.FromImage(pBitmap);
+            System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(pBitmap);
 
-            gFor.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
-            gFor.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
-            gFor.Clear(System.Drawing.Color.Transparent);
-            gFor.DrawImage(originalImage, new System.Drawing.Rectangle(0, 0, width, height),
+            graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
+            graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
+            graphics.Clear(System.Drawing.Color.Transparent);
+            graphics.DrawImage(originalImage, new System.Drawing.Rectangle(0, 0, width, height),
             new System.Drawing.Rectangle(0, 0, originalImage.Width, originalImage.Height), System.Drawing.GraphicsUnit.Pixel);
             try
             {
@@ -190,7 +190,7 @@ namespace GPic
             {
                 originalImage.Dispose();
                 pBitmap.Dispose();
-                gFor.Dispose();
+                graphics.Dispose();
             }
         }
     }
