@@ -91,7 +91,7 @@ namespace GPic
                 }
                 System.Drawing.Imaging.EncoderParameters myEncoderParameters = new System.Drawing.Imaging.EncoderParameters();
                 // level is passed through as the JPEG Quality parameter, normally 0 to 100.
-                myEncoderParameters.Param[0] =new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)level);
+                myEncoderParameters.Param[0] =new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, level);
                 pBitmap.Save(savePath, myImageCodecInfo, myEncoderParameters);
                return true;
             }
@@ -178,7 +178,7 @@ namespace GPic
                     }
                 }
                 System.Drawing.Imaging.EncoderParameters myEncoderParameters = new System.Drawing.Imaging.EncoderParameters();
-                myEncoderParameters.Param[0] =new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)level);
+                myEncoderParameters.Param[0] =new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, level);
                 pBitmap.Save(savePath, myImageCodecInfo, myEncoderParameters);
                return true;
             }
