@@ -78,11 +78,10 @@ namespace GPic
             try
             {
                 // JPEG图片质量压缩
-                System.Drawing.Imaging.ImageCodecInfo[] info = System.Drawing.Imaging.ImageCodecInfo.GetImageEncoders();
                 System.Drawing.Imaging.ImageCodecInfo myImageCodecInfo = null;
                 // Keeps the last encoder whose MIME type is image/jpeg. If none is found, the
                 // codec stays null, Save throws, and the catch returns false.
-                foreach (System.Drawing.Imaging.ImageCodecInfo ice in info)
+                foreach (System.Drawing.Imaging.ImageCodecInfo ice in System.Drawing.Imaging.ImageCodecInfo.GetImageEncoders())
                 {
                     if (ice.MimeType == "image/jpeg")
                     {
@@ -168,9 +167,8 @@ namespace GPic
             try
             {
                 // JPEG图片质量压缩
-                System.Drawing.Imaging.ImageCodecInfo[] info = System.Drawing.Imaging.ImageCodecInfo.GetImageEncoders();
                 System.Drawing.Imaging.ImageCodecInfo myImageCodecInfo = null;
-                foreach (System.Drawing.Imaging.ImageCodecInfo ice in info)
+                foreach (System.Drawing.Imaging.ImageCodecInfo ice in System.Drawing.Imaging.ImageCodecInfo.GetImageEncoders())
                 {
                     if (ice.MimeType == "image/jpeg")
                     {
